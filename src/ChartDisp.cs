@@ -201,6 +201,7 @@ namespace ChartDisp
 				MessageBox.Show(Resources.MES_ERR_CMDLINE,
 					this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
 				Close();
+				return;
 			}
 
 			base.OnLoad(e);
@@ -859,7 +860,7 @@ namespace ChartDisp
 								DataPoint dp = chart1.Series[place].Points[chart1.Series[place].Points.Count - 1];
 
 								PointInfo pnti;
-								pnti.AxisXDataName = dt.ToShortDateString();
+								pnti.AxisXDataName = dt.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
 								pnti.RLU = avg;
 								pnti.x = dp.XValue;
 								pnti.y = dp.YValues[0];
@@ -1323,8 +1324,8 @@ namespace ChartDisp
 
 							dd = pntinfo.AxisXDataName.Split('/');
 							date = pntinfo.AxisXDataName;
-							// The date is only reformatted for the region when the short date
-							// string splits into three parts on '/'.
+							// The date is stored as yyyy/MM/dd, whatever the machine's culture, and
+							// is reformatted for the region.
 							if(3 == dd.Length)
 							{
 								date = ConvertDateAtRegion(dd[0] + dd[1] + dd[2], "/");
