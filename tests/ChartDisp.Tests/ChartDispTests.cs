@@ -4,6 +4,7 @@ using System.Drawing.Imaging;
 using System.Drawing.Printing;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -96,8 +97,8 @@ namespace ChartDisp.Tests
 
 			Series series = chart.Series["RLU"];
 			Assert.Equal(new[] { "(なし)\r\n( Aisle )", "Sink\r\n( Kitchen ) ->", "Board" },
-				Array.ConvertAll(series.Points.ToArray(), p => p.AxisLabel));
-			Assert.Equal(new[] { -13.0, 101, 551 }, Array.ConvertAll(series.Points.ToArray(), p => p.YValues[0]));
+				series.Points.Select(p => p.AxisLabel));
+			Assert.Equal(new[] { -13.0, 101, 551 }, series.Points.Select(p => p.YValues[0]));
 			Assert.Equal(Color.Lime, series.Color);
 			Assert.True(series.IsValueShownAsLabel);
 			Assert.Empty(chart.Legends);
@@ -135,8 +136,8 @@ namespace ChartDisp.Tests
 			Assert.Equal(MarkerStyle.Triangle, sink.MarkerStyle);
 			Assert.Equal("Sink ( Kitchen ) ->", sink.LegendText);
 			Assert.Equal(new[] { new DateTime(2026, 12, 1).ToOADate(), new DateTime(2026, 12, 2).ToOADate() },
-				Array.ConvertAll(sink.Points.ToArray(), p => p.XValue));
-			Assert.Equal(new[] { 120.0, 106 }, Array.ConvertAll(sink.Points.ToArray(), p => p.YValues[0]));
+				sink.Points.Select(p => p.XValue));
+			Assert.Equal(new[] { 120.0, 106 }, sink.Points.Select(p => p.YValues[0]));
 			Assert.Equal("Board", chart.Series["0002Board"].LegendText);
 			Assert.Equal("dd/MM/yyyy", chart.ChartAreas[0].AxisX.LabelStyle.Format);
 		}
@@ -182,13 +183,12 @@ namespace ChartDisp.Tests
 			Chart chart = Chart(Show(3, data, Sum(NoConditions, "0")));
 
 			Series series = chart.Series["RLU"];
-			DataPoint[] points = series.Points.ToArray();
-			Assert.Equal(SeriesChartType.Pie, series.ChartType);
+						Assert.Equal(SeriesChartType.Pie, series.ChartType);
 			Assert.Equal("270", series["PieStartAngle"]);
-			Assert.Equal(new[] { "33%", "33%", "17%", "17%" }, Array.ConvertAll(points, p => p.Label));
-			Assert.Equal(new[] { "Pass", "Caution", "Fail", "Unjudged" }, Array.ConvertAll(points, p => p.LegendText));
-			Assert.Equal(new[] { Color.Blue, Color.Yellow, Color.FromArgb(255, 0, 255), Color.Gray }, Array.ConvertAll(points, p => p.Color));
-			Assert.Equal(Color.White, points[0].LabelForeColor);
+			Assert.Equal(new[] { "33%", "33%", "17%", "17%" }, series.Points.Select(p => p.Label));
+			Assert.Equal(new[] { "Pass", "Caution", "Fail", "Unjudged" }, series.Points.Select(p => p.LegendText));
+			Assert.Equal(new[] { Color.Blue, Color.Yellow, Color.FromArgb(255, 0, 255), Color.Gray }, series.Points.Select(p => p.Color));
+			Assert.Equal(Color.White, series.Points[0].LabelForeColor);
 		}
 
 		[Fact]
