@@ -331,13 +331,13 @@ namespace System.Windows.Forms.DataVisualization.Charting
 			}
 			else
 			{
+				bool dates = Series.Count > 0 && Series[0].XValueType == ChartValueType.Date;
 				double count = Math.Max(1, (right - left) / 100);
-				double step = Series.Count > 0 && Series[0].XValueType == ChartValueType.Date
-					? Math.Max(1, Math.Ceiling((axisX.Max - axisX.Min) / count)) : NiceStep((axisX.Max - axisX.Min) / count);
+				double step = dates ? Math.Max(1, Math.Ceiling((axisX.Max - axisX.Min) / count)) : NiceStep((axisX.Max - axisX.Min) / count);
 				for (double x = Math.Ceiling(axisX.Min / step) * step; x <= axisX.Max; x += step)
 				{
-					xLabels.Add(new KeyValuePair<double, string>(x, Series.Count > 0 && Series[0].XValueType == ChartValueType.Date
-						? DateTime.FromOADate(x).ToString(axisX.LabelStyle.Format) : x.ToString(axisX.LabelStyle.Format)));
+					xLabels.Add(new KeyValuePair<double, string>(x,
+						dates ? DateTime.FromOADate(x).ToString(axisX.LabelStyle.Format) : x.ToString(axisX.LabelStyle.Format)));
 				}
 			}
 

@@ -45,6 +45,11 @@ namespace ChartDisp.Tests
 			return typeof(Viewer).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
 		}
 
+		private static void SetField(object form, string name, object value)
+		{
+			typeof(Viewer).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, value);
+		}
+
 		private static void Call(object form, string name, params object[] args)
 		{
 			typeof(Viewer).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, args);
@@ -54,9 +59,9 @@ namespace ChartDisp.Tests
 		{
 			Thread.CurrentThread.CurrentUICulture = CultureInfo.InvariantCulture;
 			Viewer form = new Viewer();
-			typeof(Viewer).GetField("m_ChartDispKind", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, kind);
-			typeof(Viewer).GetField("m_ChartDispFilePath", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, WriteFile(data));
-			typeof(Viewer).GetField("m_SumFilePath", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, WriteFile(sum));
+			SetField(form, "m_ChartDispKind", kind);
+			SetField(form, "m_ChartDispFilePath", WriteFile(data));
+			SetField(form, "m_SumFilePath", WriteFile(sum));
 			Chart(form).Series.Clear();
 			Call(form, "SetSumToChart");
 			Call(form, "SetDataToChart");
@@ -234,7 +239,7 @@ namespace ChartDisp.Tests
 				Viewer form = new Viewer();
 				Assert.Equal("Print", ((Button)Field(form, "btnPrint")).Text);
 				Assert.Equal("End", ((Button)Field(form, "btnEnd")).Text);
-				typeof(Viewer).GetField("m_SumFilePath", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, WriteFile(Sum(NoConditions, "0")));
+				SetField(form, "m_SumFilePath", WriteFile(Sum(NoConditions, "0")));
 				Call(form, "SetSumToChart");
 				Assert.Equal("[Conditions]\nNo conditions", Chart(form).Titles[0].Text);
 			}
