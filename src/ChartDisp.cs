@@ -379,7 +379,7 @@ namespace ChartDisp
 				// data file, summary file and language 0–7.
 				if (5 == args.Length)
 				{
-					if (!Regex.IsMatch(args[1], "[1-3]"))
+					if (!Regex.IsMatch(args[1], "^[1-3]$"))
 					{
 						result = false;
 					}
@@ -391,15 +391,15 @@ namespace ChartDisp
 					{
 						result = false;
 					}
-					if (!Regex.IsMatch(args[4], "[0-7]"))
+					if (!Regex.IsMatch(args[4], "^[0-7]$"))
 					{
 						result = false;
 					}
 
-					m_ChartDispKind = int.Parse(args[1]);
+					int.TryParse(args[1], out m_ChartDispKind);
 					m_ChartDispFilePath = args[2];
 					m_SumFilePath = args[3];
-					m_LanguageSel = (LanguageSel)int.Parse(args[4]);
+					Enum.TryParse(args[4], out m_LanguageSel);
 				}
 				else
 				{

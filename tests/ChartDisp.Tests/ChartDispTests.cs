@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Drawing.Printing;
@@ -218,6 +219,24 @@ namespace ChartDisp.Tests
 					}
 				}
 				Assert.True(lime > 1000);
+			}
+		}
+
+		[Fact]
+		public void AStartWithALetterBesideTheKindShowsTheCommandLineErrorInsteadOfCrashing()
+		{
+			ProcessStartInfo start = new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ChartDisp.exe"),
+				"1a \"" + WriteFile("") + "\" \"" + WriteFile("") + "\" 0");
+			start.UseShellExecute = false;
+			using (Process viewer = Process.Start(start))
+			{
+				// The error box waits for OK; a crash would end the process.
+				bool exited = viewer.WaitForExit(10000);
+				if (!exited)
+				{
+					viewer.Kill();
+				}
+				Assert.False(exited);
 			}
 		}
 
