@@ -23,7 +23,7 @@ namespace ChartDisp
 		/// </summary>
 		private const string READ_MODE_RLU = "RLU";
 		private const string READ_MODE_AXPLUSB = "AX+B";
-		private const string NOT_PLACE_PLEFIX = "9999";
+		private const string NOT_PLACE_PREFIX = "9999";
 
 		/// <summary>
 		/// The values match the first command-line argument.
@@ -248,7 +248,7 @@ namespace ChartDisp
 		private void btnPrint_Click(object sender, System.EventArgs e)
 		{
 			// Set the marker size.
-			SetMakerSize(1);
+			SetMarkerSize(1);
 
 			try
 			{
@@ -276,7 +276,7 @@ namespace ChartDisp
 			finally
 			{
 				// Restore the marker size.
-				SetMakerSize(5);
+				SetMarkerSize(5);
 			}
 		}
 
@@ -688,7 +688,7 @@ namespace ChartDisp
 						{
 							// The group is shown only under the first place of each group, with
 							// "->" when more places of that group follow.
-							if (place.Substring(0, 4) == NOT_PLACE_PLEFIX)
+							if (place.Substring(0, 4) == NOT_PLACE_PREFIX)
 							{
 								axisXDataName = place.Remove(0, 4 + group.Length);
 							}
@@ -798,7 +798,7 @@ namespace ChartDisp
 							}
 							else
 							{
-								if (place.Substring(0, 4) == NOT_PLACE_PLEFIX)
+								if (place.Substring(0, 4) == NOT_PLACE_PREFIX)
 								{
 									legend = place.Remove(0, 4 + group.Length);
 								}
@@ -1110,7 +1110,7 @@ namespace ChartDisp
 						// In aX+b mode every row gets this one place and group, so the bar chart
 						// shows a single bar and the line chart a single series. The reading goes
 						// into the RLU column so that Avg(RLU) serves both modes.
-						item.place = NOT_PLACE_PLEFIX + Resources.KEY_VALUE_NO_DATA;
+						item.place = NOT_PLACE_PREFIX + Resources.KEY_VALUE_NO_DATA;
 						item.group = Resources.KEY_VALUE_NO_DATA;
 						if (10 <= data[(int)CHART_COL_NEAR.DATE].Length)
 						{
@@ -1184,7 +1184,7 @@ namespace ChartDisp
 							// Rows without an object get "9999" plus the group, so such places
 							// sort after the padded modes of the same group and stay distinct per
 							// group.
-							item.place = NOT_PLACE_PLEFIX + item.group + Resources.KEY_VALUE_NO_DATA;
+							item.place = NOT_PLACE_PREFIX + item.group + Resources.KEY_VALUE_NO_DATA;
 						}
 						if (10 <= data[(int)CHART_COL.DATE].Length)
 						{
@@ -1265,7 +1265,7 @@ namespace ChartDisp
 
 		private void GetKeyFromChartData(
 			ArrayList keys,
-			string colmun,
+			string column,
 			ChartDataSet.ChartDataTableRow[] rows)
 		{
 			try
@@ -1275,9 +1275,9 @@ namespace ChartDisp
 			// pair ranks with names.
 			foreach(ChartDataSet.ChartDataTableRow row in rows)
 			{
-				if(!keys.Contains(row[colmun].ToString()))
+				if(!keys.Contains(row[column].ToString()))
 				{
-					keys.Add(row[colmun].ToString());
+					keys.Add(row[column].ToString());
 				}
 			}
 
@@ -1352,7 +1352,7 @@ namespace ChartDisp
 		}
 
 
-		private void SetMakerSize(int size)
+		private void SetMarkerSize(int size)
 		{
 			foreach (Series seri in chart1.Series)
 			{
