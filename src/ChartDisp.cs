@@ -283,12 +283,9 @@ namespace ChartDisp
 		// Event to handle changing the print layout.
 		private void pd_PrintPage(object sender, System.Drawing.Printing.PrintPageEventArgs ev)
 		{
-			// Get the default page margins as defined by the user.
-			System.Drawing.Rectangle marginBounds = ev.MarginBounds;
-
 			// Redefine the area of the page that the chart will be drawn.
 			System.Drawing.Rectangle newBounds = new System.Drawing.Rectangle(
-				marginBounds.X,
+				ev.MarginBounds.X,
 				ev.MarginBounds.Y,
 				ev.MarginBounds.Width,
 				ev.MarginBounds.Height);
@@ -327,8 +324,8 @@ namespace ChartDisp
 			// Keep the chart proportional.
 
 			// Determine scaling factors in Horizontal and Vertical directions
-			float fScaleX = (float)ev.MarginBounds.Width / (float)newBounds.Width;
-			float fScaleY = (float)ev.MarginBounds.Height / (float)newBounds.Height;
+			float fScaleX = (float)ev.MarginBounds.Width / newBounds.Width;
+			float fScaleY = (float)ev.MarginBounds.Height / newBounds.Height;
 
 			// Set New Width and Height
 			newBounds.Width = (int)(newBounds.Width * Math.Min(fScaleX, fScaleY));
@@ -427,7 +424,7 @@ namespace ChartDisp
 				// The summary row needs at least 29 fields, since REGION is the last index of
 				// SUM_COL. With an empty summary file, row is null, no titles are added and
 				// m_RegionNo stays 0.
-				m_RegionNo = int.Parse(row[(int)SUM_COL.REGION].ToString());
+				m_RegionNo = int.Parse(row[(int)SUM_COL.REGION]);
 
 				//---sum data---
 
@@ -979,7 +976,7 @@ namespace ChartDisp
 					// Each share is rounded on its own, so the labels need not add up to 100.
 					// Three ranks of one row each show 33% three times. If there are no ranks, the
 					// loop never runs, so sum is never zero here.
-					int data = (int)ToHalfAdjust(((double)work[i] / (double)sum) * 100, 0);
+					int data = (int)ToHalfAdjust(((double)work[i] / sum) * 100, 0);
 
 					Color PieColor;
 					Color PieTextColor;
