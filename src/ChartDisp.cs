@@ -997,7 +997,7 @@ namespace ChartDisp
 					}
 					else if (rank.Equals("C"))
 					{
-						PieColor = Color.FromArgb(255, 0, 255);
+						PieColor = Color.Magenta;
 						PieTextColor = Color.Black;
 					}
 					else

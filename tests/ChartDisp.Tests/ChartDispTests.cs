@@ -193,7 +193,7 @@ namespace ChartDisp.Tests
 			Assert.Equal("270", series["PieStartAngle"]);
 			Assert.Equal(new[] { "33%", "33%", "17%", "17%" }, series.Points.Select(p => p.Label));
 			Assert.Equal(new[] { "Pass", "Caution", "Fail", "Unjudged" }, series.Points.Select(p => p.LegendText));
-			Assert.Equal(new[] { Color.Blue, Color.Yellow, Color.FromArgb(255, 0, 255), Color.Gray }, series.Points.Select(p => p.Color));
+			Assert.Equal(new[] { Color.Blue, Color.Yellow, Color.Magenta, Color.Gray }, series.Points.Select(p => p.Color));
 			Assert.Equal(Color.White, series.Points[0].LabelForeColor);
 		}
 
